@@ -78,7 +78,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 		{
 			Directory.CreateDirectory(exportPath);
 		}
-		exporter.ExportLabel2Lines(exportPath, a);
+		exporter.WriteObjWithMtlLibrary(exportPath, a);
 	}
 
 	public void SaveOutputB(string a)
@@ -96,7 +96,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 		{
 			Directory.CreateDirectory(exportPath);
 		}
-		exporter.ExportPngMeshes(exportPath, a);
+		exporter.WriteObjWithMtlLibrary(exportPath, a);
 	}
 
 	public void SaveOutputD(string a)
@@ -105,7 +105,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 		{
 			Directory.CreateDirectory(exportPath);
 		}
-		exporter.ExportTxtFileMeshes(exportPath, a);
+		exporter.WriteObjWithMtlLibrary(exportPath, a);
 	}
 
 	public void SaveOutputG(string a)
@@ -114,7 +114,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 		{
 			Directory.CreateDirectory(exportPath);
 		}
-		exporter.ExportMeshBtnObjFiles(exportPath, a);
+		exporter.WriteObjWithMtlLibrary(exportPath, a);
 	}
 
 	/// <summary>
