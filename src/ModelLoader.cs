@@ -141,6 +141,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 
 	private void Start()
 	{
+		FloatFormatting.Initialize();
 		material = new UnityEngine.Material(UnityEngine.Shader.Find("Legacy Shaders/Diffuse"));
 		exporter = GetComponent<MeshExporter>();
 		meshTuner = GetComponent<MeshTuner>();

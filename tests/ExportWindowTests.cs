@@ -62,6 +62,67 @@ public class ExportWindowTests : IDisposable
 		Assert.False(Find(form, "btnLMod").Enabled || Find(form, "btnPNG").Enabled);
 	}
 
+	[Fact]
+	public void ModelThenObjWritesBothMeshesOfTheNewModel()
+	{
+		Transform main = Player.Load().transform;
+		Form form = System.Windows.Forms.Application.OpenForms[0];
+		Browse(form, Archive("first", Mesh(false, 7, 1)));
+		Click(form, "btnLMod");
+		Browse(form, Archive("model", Mesh(false, 1, 1), Mesh(true, 4, 2)));
+		Assert.Equal("model.bin", Find(form, "txtFile").Text);
+		Click(form, "btnLMod");
+		Click(form, "btnObj");
+
+		Assert.Equal("Model exported.", Find(form, "lblStatus").Text);
+		MeshFilter[] filters = GameObject.FindGameObjectWithTag("MeshRoot").transform.GetComponentsInChildren<MeshFilter>();
+		Assert.Equal(new[] { 3, 3 }, filters.Select(filter => filter.sharedMesh.vertexCount));
+		Vector3 camera = main.GetComponent<MeshTuner>().transform.position;
+		Assert.Equal(0f, camera.x);
+		Assert.Equal(4.6, camera.y, 4);
+		Assert.Equal(-7.8, camera.z, 4);
+		Assert.Equal(new[]
+		{
+			"mtllib model.mtl",
+			"g Mesh_0_0", "usemtl Mesh_0_0",
+			"v 1 -1 2", "vt 0.5 0.75", "vn 1 0 -1",
+			"v 2 0 2", "vt 0.5 0.75", "vn 1 0 -1",
+			"v 3 1 2", "vt 0.5 0.75", "vn 1 0 -1",
+			"f 2/2/2 1/1/1 3/3/3",
+			"g Mesh_1_0", "usemtl Mesh_1_0",
+			"v 4 -1 2", "vt 0.5 0.75", "vn 1 0 -1",
+			"v 5 1 2", "vt 0.5 0.75", "vn 1 0 -1",
+			"v 6 3 2", "vt 0.5 0.75", "vn 1 0 -1",
+			"f 5/5/5 4/4/4 6/6/6"
+		}, File.ReadAllLines(Path.Combine(export, "model.obj")));
+		Assert.Equal(new[]
+		{
+			"newmtl Mesh_0_0", "Ka 1.000 1.000 1.000", "Kd 1.000 1.000 1.000", "Ks 0.000 0.000 0.000",
+			"newmtl Mesh_1_0", "Ka 1.000 1.000 1.000", "Kd 1.000 1.000 1.000", "Ks 0.000 0.000 0.000"
+		}, File.ReadAllLines(Path.Combine(export, "model.mtl")));
+	}
+
+	[Fact]
+	public void AMistakeGivesNoMeshNoPictureAndNoCrash()
+	{
+		Player.Load();
+		Form form = System.Windows.Forms.Application.OpenForms[0];
+		byte[] mesh = Mesh(false, 1, 1);
+		string cut = Archive("cut", mesh);
+		File.WriteAllBytes(cut, File.ReadAllBytes(cut).Take(4096 + 300).ToArray());
+		Browse(form, cut);
+		Click(form, "btnLMod");
+		Assert.Empty(GameObject.FindGameObjectWithTag("MeshRoot").transform.GetComponentsInChildren<MeshFilter>());
+
+		string text = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "notes.txt");
+		File.WriteAllText(text, "no archive");
+		Browse(form, text);
+		Click(form, "btnLMod");
+		Click(form, "btnPNG");
+		Assert.Empty(GameObject.FindGameObjectWithTag("MeshRoot").transform.GetComponentsInChildren<MeshFilter>());
+		Assert.Empty(Directory.GetFiles(Path.Combine(export, "Textures")));
+	}
+
 	private static Control Find(Form form, string name)
 	{
 		return form.Controls.Find(name, true)[0];
@@ -96,5 +157,82 @@ public class ExportWindowTests : IDisposable
 		timer.Start();
 		Click(form, "btnBrw");
 		timer.Dispose();
+	}
+
+	/// <summary>
+	/// An archive: a 4096-byte header, then each entry from the next 2048-byte boundary.
+	/// </summary>
+	private static string Archive(string name, params byte[][] entries)
+	{
+		MemoryStream archive = new MemoryStream();
+		foreach (byte[] entry in entries)
+		{
+			archive.Position = Math.Max(4096, (archive.Length + 2047) / 2048 * 2048);
+			archive.Write(entry, 0, entry.Length);
+		}
+		string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + ".bin");
+		File.WriteAllBytes(path, archive.ToArray());
+		return path;
+	}
+
+	/// <summary>
+	/// An entry: type at +0, size at +24, the packed flag at +36, the given ints, and data from
+	/// offset on; the next entry starts after it.
+	/// </summary>
+	private static byte[] Entry(int type, bool packed, int offset, byte[] data, params int[] atAndValue)
+	{
+		byte[] entry = new byte[offset + data.Length];
+		int[] ints = new[] { 0, type, 24, entry.Length - 48, 36, packed ? 1 : 0 }.Concat(atAndValue).ToArray();
+		for (int i = 0; i < ints.Length; i += 2)
+		{
+			BitConverter.GetBytes(ints[i + 1]).CopyTo(entry, ints[i]);
+		}
+		data.CopyTo(entry, offset);
+		return entry;
+	}
+
+	/// <summary>
+	/// A mesh of one triangle, stored at +240 raw, or LZ4-packed behind its packed size: vertex v
+	/// at (x + v, v * scale - 1, 2), normal (-1, 0, -1) once mirrored, UV (0.5, 0.25).
+	/// </summary>
+	private static byte[] Mesh(bool packed, float x, float scale)
+	{
+		BinaryWriter data = new BinaryWriter(new MemoryStream());
+		data.Write(new byte[packed ? 32 : 0]);
+		data.Write(new[] { 1, 3, 24, 2 }.SelectMany(BitConverter.GetBytes).ToArray());
+		for (int v = 0; v < 3; v++)
+		{
+			data.Write(x + v);
+			data.Write(v * scale - 1);
+			data.Write(2f);
+			data.Write(new byte[] { 0, 0, 0, 0, 127, 0, 129, 0, 0, 0x38, 0, 0x34 });
+		}
+		data.Write(new[] { 1, 3, 0 }.SelectMany(BitConverter.GetBytes).Concat(new byte[] { 0, 0, 1, 0, 2, 0 }).ToArray());
+		byte[] mesh = ((MemoryStream)data.BaseStream).ToArray();
+		if (packed)
+		{
+			byte[] lz4 = Lz4(mesh);
+			mesh = BitConverter.GetBytes(lz4.Length).Concat(lz4).ToArray();
+		}
+		return Entry(-1168673059, packed, 240, mesh);
+	}
+
+	/// <summary>
+	/// LZ4 for data that starts with 20 to 274 zero bytes, then at least 15 others: one literal
+	/// zero and a run at offset 1, which begins with the bytes 1F 00 01 00, then the rest as
+	/// literals.
+	/// </summary>
+	private static byte[] Lz4(byte[] data)
+	{
+		int zeros = Array.FindIndex(data, value => value != 0);
+		MemoryStream lz4 = new MemoryStream();
+		lz4.Write(new byte[] { 0x1F, 0, 1, 0, (byte)(zeros - 20), 0xF0 }, 0, 6);
+		int rest = data.Length - zeros;
+		for (int length = rest - 15; length >= 0; length -= 255)
+		{
+			lz4.WriteByte((byte)Math.Min(length, 255));
+		}
+		lz4.Write(data, zeros, rest);
+		return lz4.ToArray();
 	}
 }
