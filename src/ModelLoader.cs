@@ -459,10 +459,10 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 					stream.Seek(entryStart + 74, SeekOrigin.Begin);
 					int dataSize = reader.ReadInt32();
 					UnityEngine.TextureFormat format = UnityEngine.TextureFormat.DXT1;
-					// DXT1 uses half a byte per pixel and DXT5 uses one. A data size above
-					// width*height therefore selects DXT5. For example, 256x256 with 65536 bytes
-					// stays DXT1, while 65537 bytes selects DXT5.
-					if (dataSize > width * height)
+					// DXT1 uses half a byte per pixel and DXT5 uses one. A data size of at least
+					// width*height therefore selects DXT5. For example, 256x256 with 32768 bytes
+					// stays DXT1, while 65536 bytes selects DXT5.
+					if (dataSize >= width * height)
 					{
 						format = UnityEngine.TextureFormat.DXT5;
 					}

@@ -103,6 +103,29 @@ public class ExportWindowTests : IDisposable
 	}
 
 	[Fact]
+	public void PngWritesEachTextureAsItsPicture()
+	{
+		Player.Load();
+		Form form = System.Windows.Forms.Application.OpenForms[0];
+		byte[] red = Dxt1(0xF800), blue = Dxt1(0x001F), green = Dxt1(0x07E0);
+		byte[] halfGreen = new byte[] { 0x80, 0, 0, 0, 0, 0, 0, 0 }.Concat(green).ToArray();
+		byte[] dxt5 = new byte[32].Concat(halfGreen).ToArray();
+		Browse(form, Archive("textures",
+			Texture(false, 4, 8, red.Concat(blue).ToArray(), 0),
+			Texture(true, 4, 12, dxt5, 0),
+			Texture(false, 4, 4, green, 16)));
+		Click(form, "btnPNG");
+
+		Assert.Equal("Textures exported.", Find(form, "lblStatus").Text);
+		Assert.Equal(new[] { "tex_000.png", "tex_001.png", "tex_002.png" }, Directory.GetFiles(Path.Combine(export, "Textures")).Select(Path.GetFileName).OrderBy(name => name));
+		// The first row of a PNG is the texture's top row; the swap flag puts alpha in red and
+		// 1 - red in alpha.
+		Assert.Equal(new[] { "0 0 255 255", "255 0 0 255" }, Pixels("tex_000.png", 0, 7));
+		Assert.Equal(new[] { "0 255 0 128", "0 0 0 0" }, Pixels("tex_001.png", 0, 11));
+		Assert.Equal(new[] { "255 255 0 255" }, Pixels("tex_002.png", 0));
+	}
+
+	[Fact]
 	public void AMistakeGivesNoMeshNoPictureAndNoCrash()
 	{
 		Player.Load();
@@ -157,6 +180,14 @@ public class ExportWindowTests : IDisposable
 		timer.Start();
 		Click(form, "btnBrw");
 		timer.Dispose();
+	}
+
+	private static string[] Pixels(string file, params int[] rows)
+	{
+		using (Bitmap bitmap = new Bitmap(Path.Combine(export, "Textures", file)))
+		{
+			return rows.Select(row => bitmap.GetPixel(0, row)).Select(color => color.R + " " + color.G + " " + color.B + " " + color.A).ToArray();
+		}
 	}
 
 	/// <summary>
@@ -215,6 +246,29 @@ public class ExportWindowTests : IDisposable
 			mesh = BitConverter.GetBytes(lz4.Length).Concat(lz4).ToArray();
 		}
 		return Entry(-1168673059, packed, 240, mesh);
+	}
+
+	/// <summary>
+	/// A texture: width and height at +58, data size at +74, the swap flag at +80, and its data
+	/// at +103 raw, or LZ4-packed behind its unpacked size and its packed size plus 8.
+	/// </summary>
+	private static byte[] Texture(bool packed, int width, int height, byte[] data, int swap)
+	{
+		byte[] stored = data;
+		if (packed)
+		{
+			byte[] lz4 = Lz4(data);
+			stored = new[] { data.Length, lz4.Length + 8 }.SelectMany(BitConverter.GetBytes).Concat(lz4).ToArray();
+		}
+		return Entry(-1007472019, packed, 103, stored, 58, width, 62, height, 74, data.Length, 80, swap);
+	}
+
+	/// <summary>
+	/// A DXT1 block all of one RGB565 colour.
+	/// </summary>
+	private static byte[] Dxt1(int colour)
+	{
+		return new byte[] { (byte)colour, (byte)(colour >> 8), 0, 0, 0, 0, 0, 0 };
 	}
 
 	/// <summary>
