@@ -44,12 +44,12 @@ public class ExportWindowTests : IDisposable
 		{
 			timer.Stop();
 			Form form = System.Windows.Forms.Application.OpenForms[0];
-			seen = string.Join(" ", new[] { "btnBrw", "btnLMod", "btnObj", "btnPNG" }.Select(name => Find(form, name).Enabled));
+			seen = form.Visible + " " + string.Join(" ", new[] { "btnBrw", "btnLMod", "btnObj", "btnPNG" }.Select(name => Find(form, name).Enabled));
 			form.Close();
 		};
 		timer.Start();
 		Player.Main();
-		Assert.Equal("True False False False", seen);
+		Assert.Equal("True True False False False", seen);
 	}
 
 	[Fact]
