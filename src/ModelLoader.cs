@@ -411,14 +411,15 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 		}
 		while (stream.Position < stream.Length)
 		{
+			long entryStart = stream.Position;
+			int entrySize = 0;
 			try
 			{
-				long entryStart = stream.Position;
 				int entryType = reader.ReadInt32();
 				// Entry header layout: the type int is at +0 and the size int is at +24. The next
 				// entry starts at entryStart + 48 + entrySize, rounded up to a 2048-byte boundary.
 				stream.Seek(20L, SeekOrigin.Current);
-				int entrySize = reader.ReadInt32();
+				entrySize = reader.ReadInt32();
 				// A zero or negative size ends the whole scan, not just this entry.
 				if (entrySize <= 0)
 				{
@@ -498,6 +499,9 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 			}
 			catch
 			{
+				// An entry that fails partway is skipped the same way.
+				stream.Seek(entryStart + 48 + entrySize, SeekOrigin.Begin);
+				AlignTo2048(stream);
 			}
 		}
 		reader.Close();

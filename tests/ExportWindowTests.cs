@@ -137,6 +137,12 @@ public class ExportWindowTests : IDisposable
 		Click(form, "btnLMod");
 		Assert.Empty(GameObject.FindGameObjectWithTag("MeshRoot").transform.GetComponentsInChildren<MeshFilter>());
 
+		// A mesh whose vertex count runs past the file fails, and the entry after it still loads.
+		BitConverter.GetBytes(1000000).CopyTo(mesh, 244);
+		Browse(form, Archive("broken", mesh, Mesh(false, 4, 2)));
+		Click(form, "btnLMod");
+		Assert.Equal(new[] { "Mesh_1_0" }, GameObject.FindGameObjectWithTag("MeshRoot").transform.GetComponentsInChildren<MeshFilter>().Select(filter => filter.name));
+
 		string text = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "notes.txt");
 		File.WriteAllText(text, "no archive");
 		Browse(form, text);
