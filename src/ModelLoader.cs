@@ -478,6 +478,8 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 						texture.LoadRawTextureData(raw);
 						UnityEngine.Texture2D converted = ConvertTexture(texture, swapChannels);
 						File.WriteAllBytes(exportPath + "Textures/tex_" + textureIndex++.ToString("000") + ".png", UnityEngine.ImageConversion.EncodeToPNG(converted));
+						UnityEngine.Object.Destroy(texture);
+						UnityEngine.Object.Destroy(converted);
 					}
 					else
 					{
@@ -490,6 +492,8 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 						texture.LoadRawTextureData(raw);
 						UnityEngine.Texture2D converted = ConvertTexture(texture, swapChannels);
 						File.WriteAllBytes(exportPath + "Textures/tex_" + textureIndex++.ToString("000") + ".png", UnityEngine.ImageConversion.EncodeToPNG(converted));
+						UnityEngine.Object.Destroy(texture);
+						UnityEngine.Object.Destroy(converted);
 					}
 				}
 				// This seek is relative to entryStart, so skipped and partly read entries both
