@@ -28,9 +28,9 @@ public static class NativeDialogs
     {
         var ofd = new VistaOpenFileDialog();
         ofd.Title = message;
-        if (filter == null)
+        if (filter != null)
         {
-            ofd.Filter = string.Empty;
+            ofd.Filter = filter;
         }
         if (!string.IsNullOrEmpty(openPath))
         {

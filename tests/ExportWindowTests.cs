@@ -53,11 +53,11 @@ public class ExportWindowTests : IDisposable
 	}
 
 	[Fact]
-	public void BrowseCancelledLeavesTheActionsDisabled()
+	public void BrowseOffersAllFilesAndCancelLeavesTheActionsDisabled()
 	{
 		Player.Load();
 		Form form = System.Windows.Forms.Application.OpenForms[0];
-		Browse(form, null);
+		Assert.Equal("All files (*.*)", Browse(form, null));
 		Assert.Equal("", Find(form, "txtFile").Text);
 		Assert.False(Find(form, "btnLMod").Enabled || Find(form, "btnPNG").Enabled);
 	}
@@ -164,10 +164,11 @@ public class ExportWindowTests : IDisposable
 
 	/// <summary>
 	/// Presses Browse, then in the file dialog types the path and presses Open, or with no path
-	/// presses Cancel.
+	/// presses Cancel; returns the file type that the dialog showed.
 	/// </summary>
-	private static void Browse(Form form, string path)
+	private static string Browse(Form form, string path)
 	{
+		string fileType = null;
 		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
 		timer.Tick += (sender, e) =>
 		{
@@ -177,15 +178,18 @@ public class ExportWindowTests : IDisposable
 				return;
 			}
 			timer.Stop();
+			ComboBox[] boxes = dialog.Controls.OfType<ComboBox>().Where(box => box.GetType() == typeof(ComboBox)).OrderBy(box => box.Top).ToArray();
+			fileType = boxes[1].Text;
 			if (path != null)
 			{
-				dialog.Controls.OfType<ComboBox>().Where(box => box.GetType() == typeof(ComboBox)).OrderBy(box => box.Top).First().Text = path;
+				boxes[0].Text = path;
 			}
 			dialog.Controls.OfType<Button>().First(button => button.Text == (path == null ? "Cancel" : "Open")).PerformClick();
 		};
 		timer.Start();
 		Click(form, "btnBrw");
 		timer.Dispose();
+		return fileType;
 	}
 
 	private static string[] Pixels(string file, params int[] rows)
