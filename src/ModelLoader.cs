@@ -398,7 +398,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	/// </summary>
 	private void LoadArchive(string a, bool r)
 	{
-		FileStream stream = new FileStream(a, FileMode.Open);
+		FileStream stream = new FileStream(a, FileMode.Open, FileAccess.Read);
 		BinaryReader reader = new BinaryReader(stream);
 		stream.Seek(4096L, SeekOrigin.Begin);
 		int textureIndex = 0;

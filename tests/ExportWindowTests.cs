@@ -110,11 +110,16 @@ public class ExportWindowTests : IDisposable
 		byte[] red = Dxt1(0xF800), blue = Dxt1(0x001F), green = Dxt1(0x07E0);
 		byte[] halfGreen = new byte[] { 0x80, 0, 0, 0, 0, 0, 0, 0 }.Concat(green).ToArray();
 		byte[] dxt5 = new byte[32].Concat(halfGreen).ToArray();
-		Browse(form, Archive("textures",
+		string textures = Archive("textures",
 			Texture(false, 4, 8, red.Concat(blue).ToArray(), 0),
 			Texture(true, 4, 12, dxt5, 0),
-			Texture(false, 4, 4, green, 16)));
-		Click(form, "btnPNG");
+			Texture(false, 4, 4, green, 16));
+		Browse(form, textures);
+		// The game may hold its archive open, letting others only read it.
+		using (File.OpenRead(textures))
+		{
+			Click(form, "btnPNG");
+		}
 
 		Assert.Equal("Textures exported.", Find(form, "lblStatus").Text);
 		Assert.Equal(new[] { "tex_000.png", "tex_001.png", "tex_002.png" }, Directory.GetFiles(Path.Combine(export, "Textures")).Select(Path.GetFileName).OrderBy(name => name));
