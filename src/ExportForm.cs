@@ -207,13 +207,15 @@ public class ExportForm : System.Windows.Forms.Form
 	{
 		try
 		{
-			// OBJ export is enabled only after this load returns; a failed load is swallowed and
-			// leaves OBJ disabled with no status shown.
+			// OBJ export is enabled only after this load returns; a failed load leaves OBJ
+			// disabled and shows a status.
 			loader.LoadFileIntoRootB(filePath, false);
 			btnObj.Enabled = true;
 		}
 		catch
 		{
+			lblStatus.Text = "Load error.";
+			lblStatus.Visible = true;
 		}
 	}
 
