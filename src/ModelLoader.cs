@@ -496,17 +496,14 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 						UnityEngine.Object.Destroy(converted);
 					}
 				}
-				// This seek is relative to entryStart, so skipped and partly read entries both
-				// advance the same way.
-				stream.Seek(entryStart + 48 + entrySize, SeekOrigin.Begin);
-				AlignTo2048(stream);
 			}
 			catch
 			{
-				// An entry that fails partway is skipped the same way.
-				stream.Seek(entryStart + 48 + entrySize, SeekOrigin.Begin);
-				AlignTo2048(stream);
 			}
+			// This seek is relative to entryStart, so skipped, partly read and failed entries all
+			// advance the same way.
+			stream.Seek(entryStart + 48 + entrySize, SeekOrigin.Begin);
+			AlignTo2048(stream);
 		}
 		reader.Close();
 	}
