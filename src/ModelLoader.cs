@@ -26,7 +26,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	/// Slides a 480-byte window forward one byte at a time, looking for the int 65567. On a hit, it
 	/// rewinds 8 bytes to the start of the int that precedes the marker and returns true.
 	/// </summary>
-	public bool ScanForEntryC(BinaryReader reader)
+	public bool ScanForPackedBlock(BinaryReader reader)
 	{
 		Stream stream = reader.BaseStream;
 		long limit = stream.Position + 480L;
@@ -48,7 +48,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	/// bytes after the count. On a hit, it rewinds 16 bytes so the caller reads the count first. On
 	/// a miss, it steps back to one byte past the candidate.
 	/// </summary>
-	public bool ScanForMeshHeaderB(BinaryReader reader)
+	public bool ScanForMeshHeader(BinaryReader reader)
 	{
 		Stream stream = reader.BaseStream;
 		long limit = stream.Position + 480L;
@@ -180,7 +180,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	private void ReadMesh(BinaryReader reader, int meshIndex)
 	{
 		Stream stream = reader.BaseStream;
-		bool found = ScanForMeshHeaderB(reader);
+		bool found = ScanForMeshHeader(reader);
 		if (!found)
 		{
 			return;
@@ -438,9 +438,9 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 					else
 					{
 						stream.Seek(entryStart + 240, SeekOrigin.Begin);
-						if (ScanForEntryC(reader))
+						if (ScanForPackedBlock(reader))
 						{
-							// ScanForEntryC leaves the stream on the int just before its marker,
+							// ScanForPackedBlock leaves the stream on the int just before its marker,
 							// and that int is read here as the packed size.
 							int compressedSize = reader.ReadInt32();
 							byte[] data = DecompressLz4(ReadBlock(reader, compressedSize));
