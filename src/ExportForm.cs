@@ -183,7 +183,7 @@ public class ExportForm : System.Windows.Forms.Form
 		{
 			// Saves under modelName, the chosen file's name without extension, or "Model" if no
 			// file was ever picked.
-			loader.SaveOutputB(modelName);
+			loader.SaveObj(modelName);
 			lblStatus.Text = "Model exported.";
 			lblStatus.Visible = true;
 		}

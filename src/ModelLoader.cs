@@ -72,49 +72,13 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 		return false;
 	}
 
-	public void SaveOutputA(string a)
+	public void SaveObj(string fileName)
 	{
 		if (!Directory.Exists(exportPath))
 		{
 			Directory.CreateDirectory(exportPath);
 		}
-		exporter.WriteObjWithMtlLibrary(exportPath, a);
-	}
-
-	public void SaveOutputB(string a)
-	{
-		if (!Directory.Exists(exportPath))
-		{
-			Directory.CreateDirectory(exportPath);
-		}
-		exporter.WriteObjWithMtlLibrary(exportPath, a);
-	}
-
-	public void SaveOutputC(string a)
-	{
-		if (!Directory.Exists(exportPath))
-		{
-			Directory.CreateDirectory(exportPath);
-		}
-		exporter.WriteObjWithMtlLibrary(exportPath, a);
-	}
-
-	public void SaveOutputD(string a)
-	{
-		if (!Directory.Exists(exportPath))
-		{
-			Directory.CreateDirectory(exportPath);
-		}
-		exporter.WriteObjWithMtlLibrary(exportPath, a);
-	}
-
-	public void SaveOutputG(string a)
-	{
-		if (!Directory.Exists(exportPath))
-		{
-			Directory.CreateDirectory(exportPath);
-		}
-		exporter.WriteObjWithMtlLibrary(exportPath, a);
+		exporter.WriteObjWithMtlLibrary(exportPath, fileName);
 	}
 
 	/// <summary>
