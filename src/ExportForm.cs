@@ -61,7 +61,7 @@ public class ExportForm : System.Windows.Forms.Form
 		{
 			// Texture export reads straight from the chosen file with the flag set, so it works
 			// without pressing Model first; btnBrw enables PNG alongside Model.
-			loader.LoadFileIntoRootB(filePath, true);
+			loader.LoadFile(filePath, true);
 			lblStatus.Text = "Textures exported.";
 			lblStatus.Visible = true;
 		}
@@ -209,7 +209,7 @@ public class ExportForm : System.Windows.Forms.Form
 		{
 			// OBJ export is enabled only after this load returns; a failed load leaves OBJ
 			// disabled and shows a status.
-			loader.LoadFileIntoRootB(filePath, false);
+			loader.LoadFile(filePath, false);
 			btnObj.Enabled = true;
 		}
 		catch

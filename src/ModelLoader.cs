@@ -82,12 +82,12 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
-	/// When r is true, the existing scene is kept and no camera fitting happens, because that pass
-	/// only exports textures.
+	/// When texturesOnly is true, the existing scene is kept and no camera fitting happens, because
+	/// that pass only exports textures.
 	/// </summary>
-	public void LoadFileIntoRootB(string a, bool r)
+	public void LoadFile(string path, bool texturesOnly)
 	{
-		if (!r)
+		if (!texturesOnly)
 		{
 			if (meshRoot != null)
 			{
@@ -96,8 +96,8 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 			meshRoot = new UnityEngine.GameObject("MeshRoot").transform;
 			meshRoot.tag = "MeshRoot";
 		}
-		LoadArchive(a, r);
-		if (!r)
+		LoadArchive(path, texturesOnly);
+		if (!texturesOnly)
 		{
 			FrameCamera();
 		}
@@ -241,10 +241,10 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	/// nibble is the match length minus 4. A nibble of 15 is extended by following bytes until one
 	/// is not 255. An offset of 0 stops decoding.
 	/// </summary>
-	private static byte[] DecompressLz4(byte[] a)
+	private static byte[] DecompressLz4(byte[] compressed)
 	{
 		List<byte> output = new List<byte>();
-		MemoryStream stream = new MemoryStream(a);
+		MemoryStream stream = new MemoryStream(compressed);
 		BinaryReader reader = new BinaryReader(stream);
 		try
 		{
@@ -356,20 +356,20 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
-	/// Reads a packed archive from its fixed 4096-byte header onward, one entry at a time. When r
-	/// is false, only mesh entries are read into meshRoot. When r is true, only texture entries are
-	/// read, and each is written as a PNG under exportPath/Textures.
+	/// Reads a packed archive from its fixed 4096-byte header onward, one entry at a time. When
+	/// texturesOnly is false, only mesh entries are read into meshRoot. When texturesOnly is true,
+	/// only texture entries are read, and each is written as a PNG under exportPath/Textures.
 	/// </summary>
-	private void LoadArchive(string a, bool r)
+	private void LoadArchive(string path, bool texturesOnly)
 	{
-		FileStream stream = new FileStream(a, FileMode.Open, FileAccess.Read);
+		FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
 		BinaryReader reader = new BinaryReader(stream);
 		stream.Seek(4096L, SeekOrigin.Begin);
 		int textureIndex = 0;
 		int meshIndex = 0;
 		minY = 0f;
 		maxExtent = 0f;
-		if (r && !Directory.Exists(exportPath + "Textures"))
+		if (texturesOnly && !Directory.Exists(exportPath + "Textures"))
 		{
 			Directory.CreateDirectory(exportPath + "Textures");
 		}
@@ -389,7 +389,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 				{
 					break;
 				}
-				if (!r && entryType == -1168673059)
+				if (!texturesOnly && entryType == -1168673059)
 				{
 					stream.Seek(entryStart + 36, SeekOrigin.Begin);
 					// A zero at +36 means the mesh data is stored raw at +240. Otherwise an LZ4
@@ -414,7 +414,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 						}
 					}
 				}
-				else if (r && entryType == -1007472019)
+				else if (texturesOnly && entryType == -1007472019)
 				{
 					stream.Seek(entryStart + 36, SeekOrigin.Begin);
 					int compressed = reader.ReadInt32();
