@@ -1,31 +1,31 @@
 using UnityEngine;
 
 /// <summary>
-/// Places the camera for the loaded model: ec back from it, at the height fh above the model's
-/// vertical centre ev.
+/// Places the camera for the loaded model: distance back from it, at the given height above the
+/// model's vertical centre.
 /// </summary>
 public class MeshTuner : MonoBehaviour
 {
-	public float ec;
+	public float distance;
 
 	private float height;
 
 	private float centre;
 
-	public void fh(float a)
+	public void SetHeight(float value)
 	{
-		height = a;
+		height = value;
 		Place();
 	}
 
-	public void ev(float a)
+	public void SetCentre(float value)
 	{
-		centre = a;
+		centre = value;
 		Place();
 	}
 
 	private void Place()
 	{
-		transform.position = new Vector3(0f, centre + height, -ec);
+		transform.position = new Vector3(0f, centre + height, -distance);
 	}
 }

@@ -124,16 +124,16 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
-	/// NaN in either value skips framing. Example: maxExtent 10 and minY -2 give ec 26, fh(12) and
-	/// ev(4).
+	/// NaN in either value skips framing. Example: maxExtent 10 and minY -2 give distance 26,
+	/// SetHeight(12) and SetCentre(4).
 	/// </summary>
 	private void FrameCamera()
 	{
 		if (!float.IsNaN(maxExtent) && !float.IsNaN(minY))
 		{
-			meshTuner.ec = maxExtent * 2.6f;
-			meshTuner.fh(maxExtent * 1.2f);
-			meshTuner.ev((maxExtent + minY) / 2f);
+			meshTuner.distance = maxExtent * 2.6f;
+			meshTuner.SetHeight(maxExtent * 1.2f);
+			meshTuner.SetCentre((maxExtent + minY) / 2f);
 		}
 	}
 
