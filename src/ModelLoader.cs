@@ -144,8 +144,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 	private void ReadMesh(BinaryReader reader, int meshIndex)
 	{
 		Stream stream = reader.BaseStream;
-		bool found = ScanForMeshHeader(reader);
-		if (!found)
+		if (!ScanForMeshHeader(reader))
 		{
 			return;
 		}
@@ -183,7 +182,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 				// on X.
 				vertices[v] = new UnityEngine.Vector3(0f - reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 				reader.ReadInt32();
-				normals[v] = new UnityEngine.Vector3((float)(-reader.ReadSByte()) / 127f, (float)reader.ReadSByte() / 127f, (float)reader.ReadSByte() / 127f);
+				normals[v] = new UnityEngine.Vector3(-reader.ReadSByte() / 127f, reader.ReadSByte() / 127f, reader.ReadSByte() / 127f);
 				reader.ReadByte();
 				uvs[v] = new UnityEngine.Vector2(UnityEngine.Mathf.HalfToFloat(reader.ReadUInt16()), UnityEngine.Mathf.HalfToFloat(reader.ReadUInt16()));
 			}
@@ -198,7 +197,7 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 			int indexCount = reader.ReadInt32();
 			int reserved = reader.ReadInt32();
 			// Indices are 16-bit, so each one needs 2 bytes of remaining stream.
-			if (indexCount < 0 || (long)indexCount * 2L > stream.Length - stream.Position)
+			if (indexCount < 0 || indexCount * 2L > stream.Length - stream.Position)
 			{
 				throw new InvalidDataException();
 			}
@@ -282,11 +281,11 @@ public class ModelLoader : UnityEngine.MonoBehaviour
 				{
 					break;
 				}
-				int start = output.Count() - offset;
+				int start = output.Count - offset;
 				// When offset < length, the match overlaps output it is still producing. The last
 				// offset bytes are copied and then repeated. Example: offset 2 with length 7 gives
 				// 2 + 2 + 2 + 1 bytes.
-				int chunkLength = UnityEngine.Mathf.Min(remaining, output.Count() - start);
+				int chunkLength = UnityEngine.Mathf.Min(remaining, output.Count - start);
 				byte[] chunk = new byte[chunkLength];
 				output.CopyTo(start, chunk, 0, chunkLength);
 				output.AddRange(chunk);
