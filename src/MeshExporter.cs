@@ -16,9 +16,9 @@ public class MeshExporter : MonoBehaviour
         // Spaces become underscores so the mtllib line keeps the file name as one token.
         String mtlName = fileName.Replace(' ', '_');
         String mtlPath = directory + mtlName + ".mtl";
-        TextWriter tw = new StreamWriter(objPath);
-        TextWriter tw2 = new StreamWriter(mtlPath);
-        tw.WriteLine("mtllib " + mtlName + ".mtl");
+        TextWriter objWriter = new StreamWriter(objPath);
+        TextWriter mtlWriter = new StreamWriter(mtlPath);
+        objWriter.WriteLine("mtllib " + mtlName + ".mtl");
         Transform root = GameObject.FindGameObjectWithTag("MeshRoot").transform;
         MeshRenderer[] renderers = root.GetComponentsInChildren<MeshRenderer>();
         MeshFilter[] filters = root.GetComponentsInChildren<MeshFilter>();
@@ -32,18 +32,18 @@ public class MeshExporter : MonoBehaviour
             Mesh mesh = filter.sharedMesh;
             string materialName = renderer.name;
 
-            tw.WriteLine("g " + (renderer).name);
-            tw.WriteLine("usemtl " + materialName);
+            objWriter.WriteLine("g " + renderer.name);
+            objWriter.WriteLine("usemtl " + materialName);
 
 
             // Meshes sharing a name share one MTL entry, written only the first time.
             if (!exported.Contains(materialName))
             {
                 exported.Add(materialName);
-                tw2.WriteLine("newmtl " + materialName);
-                tw2.WriteLine("Ka 1.000 1.000 1.000");
-                tw2.WriteLine("Kd 1.000 1.000 1.000");
-                tw2.WriteLine("Ks 0.000 0.000 0.000");
+                mtlWriter.WriteLine("newmtl " + materialName);
+                mtlWriter.WriteLine("Ka 1.000 1.000 1.000");
+                mtlWriter.WriteLine("Kd 1.000 1.000 1.000");
+                mtlWriter.WriteLine("Ks 0.000 0.000 0.000");
             }
             Vector3[] vertices = mesh.vertices.ToArray<Vector3>();
             Vector3[] normals = mesh.normals.ToArray<Vector3>();
@@ -56,17 +56,17 @@ public class MeshExporter : MonoBehaviour
                 Vector3 vertex = vertices[vertexIndex];
                 Vector3 normal = normals[vertexIndex];
 
-                tw.WriteLine(string.Format("v {0} {1} {2}", FloatFormatting.ToInvariantString(-vertex.x), FloatFormatting.ToInvariantString(vertex.y), FloatFormatting.ToInvariantString(vertex.z)));
+                objWriter.WriteLine(string.Format("v {0} {1} {2}", FloatFormatting.ToInvariantString(-vertex.x), FloatFormatting.ToInvariantString(vertex.y), FloatFormatting.ToInvariantString(vertex.z)));
                 // OBJ puts V = 0 at the bottom of the texture, so a Unity V of 0.25 is written as
                 // 0.75.
-                tw.WriteLine(string.Format("vt {0} {1}", FloatFormatting.ToInvariantString(uv.x), FloatFormatting.ToInvariantString(1f - uv.y)));
-                tw.WriteLine(string.Format("vn {0} {1} {2}", FloatFormatting.ToInvariantString(-normal.x), FloatFormatting.ToInvariantString(normal.y), FloatFormatting.ToInvariantString(normal.z)));
+                objWriter.WriteLine(string.Format("vt {0} {1}", FloatFormatting.ToInvariantString(uv.x), FloatFormatting.ToInvariantString(1f - uv.y)));
+                objWriter.WriteLine(string.Format("vn {0} {1} {2}", FloatFormatting.ToInvariantString(-normal.x), FloatFormatting.ToInvariantString(normal.y), FloatFormatting.ToInvariantString(normal.z)));
             }
             // Negating X mirrors the mesh, so each face lists its first two indices swapped to
             // keep the winding and facing direction. OBJ indices are 1-based and count across the
             // whole file, so index 0 of the second mesh after a 24-vertex mesh becomes 25.
             for (int triangleIndex = 0; triangleIndex < triangles.Length; triangleIndex += 3)
-                tw.WriteLine(string.Format("f {1}/{1}/{1} {0}/{0}/{0} {2}/{2}/{2}",
+                objWriter.WriteLine(string.Format("f {1}/{1}/{1} {0}/{0}/{0} {2}/{2}/{2}",
                     triangles[triangleIndex] + 1 + vertexOffset,
                     triangles[triangleIndex + 1] + 1 + vertexOffset,
                     triangles[triangleIndex + 2] + 1 + vertexOffset));
@@ -74,9 +74,9 @@ public class MeshExporter : MonoBehaviour
             vertexOffset += mesh.vertexCount;
         }
 
-        tw.Flush();
-        tw.Close();
-        tw2.Flush();
-        tw2.Close();
+        objWriter.Flush();
+        objWriter.Close();
+        mtlWriter.Flush();
+        mtlWriter.Close();
     }
 }
